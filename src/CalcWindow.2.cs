@@ -305,24 +305,10 @@ public static partial class CalcWindow
 
     // ---------- 计算 ----------
 
-    /// <summary>单次计算的输入：这台机器的参数 + 专注倍率</summary>
-    private struct MachineInput
-    {
-        public PrefabDesc pd;
-        public double focus;
-    }
-
     /// <summary>
     /// Amount multipliers per option; 60 turns a per-second rate into per-minute.
     /// </summary>
     private static readonly double[] amounts = { 60, 1 };
-
-    /// <summary>
-    /// Reads the selected fuel and proliferator level, so a fuel must be chosen before calling.
-    /// </summary>
-    private static Result Compute(double rate, ref MachineInput input)
-        => Calc.Run(input.pd.genEnergyPerTick, input.pd.useFuelPerTick, input.pd.fuelMask,
-            fuel.ID, fuel.HeatValue, fuel.Productive, Calc.IncLevels[incIndex], rate, input.focus);
 
     /// <summary>结果栏全部清成横线</summary>
     private static void Clear()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -671,6 +672,102 @@ namespace PowerPlantCalc
             {
                 r.text = "—";
             }
+        }
+
+        /// <summary>单次计算的输入：这台机器的参数 + 专注倍率</summary>
+        struct MachineInput
+        {
+            public PrefabDesc pd;
+            public double focus;
+        }
+
+        /// <summary>
+        /// Reads the selected fuel and proliferator level, so a fuel must be chosen before calling.
+        /// </summary>
+        static Result Compute(double rate, ref MachineInput input)
+        {
+            return Calc.Run(input.pd.genEnergyPerTick, input.pd.useFuelPerTick, input.pd.fuelMask,
+                fuel.ID, fuel.HeatValue, fuel.Productive, incLevels[incIndex], rate, input.focus);
+        }
+
+        // Fuel mode shows amounts[0] in fuel per minute, power mode amounts[1] in the chosen unit.
+        static void SetMode(bool power)
+        {
+            powerMode = power;
+            amountInput.SetTextWithoutNotify(amounts[powerMode ? 1 : 0].ToString("0.########"));
+            inputInvalid = false;
+            Refresh();
+        }
+
+        // The amount the field's text means: an empty field is 0, and text that is no number gives
+        // -1.
+        static double Parse(string s)
+        {
+            if (string.IsNullOrEmpty(s))
+            {
+                return 0;
+            }
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : -1;
+        }
+
+        static void ResultsInvalid()
+        {
+            Clear();
+        }
+
+        // Shows the current choices and their results.
+        static void Refresh()
+        {
+            var ringColor = fuelTpl.transform.Find("circle-fg").GetComponent<Image>().color;
+            for (int i = 0; i < genRings.Count; i++)
+            {
+                genRings[i].ring.color = genRings[i].proto == gen ? Accent : ringColor;
+                genNames[i].color = genRings[i].proto == gen ? Ink : Soft;
+            }
+            foreach (var (proto, ring) in fuelRings)
+            {
+                ring.color = proto == fuel ? Accent : ringColor;
+            }
+            for (int i = 0; i < incRings.Count; i++)
+            {
+                incRings[i].color = i == incIndex ? Accent : ringColor;
+            }
+            modeButtons[0].highlighted = !powerMode;
+            modeButtons[1].highlighted = powerMode;
+            amountLabel.text = Lang.T(powerMode ? "power" : "amount");
+            // "/ min" and the unit buttons share one place.
+            perMinText.gameObject.SetActive(!powerMode);
+            for (int i = 0; i < unitButtons.Count; i++)
+            {
+                unitButtons[i].gameObject.SetActive(powerMode);
+                unitButtons[i].highlighted = powerMode && i == unitIndex;
+            }
+            if (gen == null || fuel == null)
+            {
+                Clear();
+                return;
+            }
+
+            var input = new MachineInput { pd = gen.prefabDesc, focus = Planet.FocusMultiplier(planet, gen.prefabDesc.fuelMask) };
+            fuelTitle.text = string.Format(Lang.T("fuelOf"), gen.name, fuel.name) +
+                (input.focus > 1 ? string.Format(Lang.T("focusIncluded"), Math.Round((input.focus - 1) * 100)) : "");
+            // In power mode the amount is a power in the chosen unit, 1000^unitIndex W each.
+            var rate = powerMode
+                ? Calc.RateForPower(Compute(1, ref input), amounts[1] * Math.Pow(1000, unitIndex))
+                : amounts[0];
+            var r = Compute(rate, ref input);
+            if (!(r.MachinePower > 0))
+            {
+                Clear();
+                return;
+            }
+            resultValues[0].text = Calc.Rate(r.PerMachine) + " " + Lang.T("perMin");
+            resultValues[1].text = Calc.Power(r.MachinePower);
+            resultValues[2].text = Calc.WholePlants(r.Machines).ToString(CultureInfo.InvariantCulture);
+            resultValues[3].text = Calc.Rate(rate) + " " + Lang.T("perMin");
+            resultValues[4].text = Calc.Power(r.TotalPower);
+            // The next rejected text puts the field back again.
+            inputInvalid = false;
         }
 
         // An item icon in a ring cloned from the generator window's fuel slot.
