@@ -41,7 +41,8 @@ public static class Host
                         Input.down.UnionWith(keys);
                         break;
                     case "click":
-                        var control = Window() == null ? default : Controls(Window()).FirstOrDefault(c => c.label == arg && c.click != null);
+                        var open = Window();
+                        var control = open == null ? default : Controls(open).FirstOrDefault(c => c.label == arg && c.click != null);
                         if (control.click == null) output.WriteLine($"error: nothing to click is labelled '{arg}'");
                         else control.click();
                         break;
@@ -125,12 +126,12 @@ public static class Host
         void Walk(Transform t)
         {
             var go = t.gameObject;
+            if (!go.activeSelf) return;
             var button = go.GetComponent<Button>();
             var text = go.GetComponent<Text>();
-            if (!go.activeSelf) return;
-            if (go.GetComponent<UISwitch>() != null)
+            if (go.GetComponent<UISwitch>() is UISwitch found)
             {
-                toggle = go.GetComponent<UISwitch>();
+                toggle = found;
                 return;
             }
             if (go.name == "close-wnd-btn")
