@@ -269,12 +269,12 @@ namespace PowerPlantCalc
             root.anchoredPosition = new Vector2(0, 330);
 
             // --- Controls that stay fixed ------------------------------------------
-            Switch(new Vector2(Margin, -50), Lang.T("onlyFocus"), delegate (bool on)
+            Switch(new Vector2(Margin, -50), Lang.T("onlyFocus"), onlyFocus, delegate (bool on)
             {
                 onlyFocus = on;
                 RebuildCards();
             });
-            Switch(new Vector2(320, -50), Lang.T("onlyPlanet"), delegate (bool on)
+            Switch(new Vector2(320, -50), Lang.T("onlyPlanet"), onlyPlanet, delegate (bool on)
             {
                 onlyPlanet = on;
                 RebuildCards();
@@ -418,7 +418,7 @@ namespace PowerPlantCalc
         }
 
         // A switch cloned from the generator window, with its caption beside it.
-        static void Switch(Vector2 pos, string label, Action<bool> onToggle)
+        static void Switch(Vector2 pos, string label, bool on, Action<bool> onToggle)
         {
             var go = UnityEngine.Object.Instantiate(switchTpl, root, false);
             var caption = go.transform.Find("label");
@@ -444,8 +444,9 @@ namespace PowerPlantCalc
                     tr.mouseoverSize = tr.pressedSize = 1;
                 }
             }
-            // Starts off without firing; the handler is attached only after this.
-            sw.SetToggleNoEvent(false);
+            // Shows the filter's current state without firing; the handler is attached only after
+            // this.
+            sw.SetToggleNoEvent(on);
             sw.onToggle += onToggle;
             NewText(labelTpl, root, pos + new Vector2(46, 2), new Vector2(250, Margin),
                 TextAnchor.MiddleLeft, label);
