@@ -210,10 +210,10 @@ namespace PowerPlantCalc
 
         static void Build()
         {
-            var bw = UIRoot.instance?.uiGame?.beltWindow;
-            var t = UIRoot.instance?.uiGame?.generatorWindow;
-            var sample = bw != null ? bw.transform.transform.Find("number-input")?.GetComponent<InputField>() : null;
-            if (t == null || sample == null)
+            var beltWindow = UIRoot.instance?.uiGame?.beltWindow;
+            var generatorWindow = UIRoot.instance?.uiGame?.generatorWindow;
+            var sample = beltWindow != null ? beltWindow.transform.Find("number-input")?.GetComponent<InputField>() : null;
+            if (generatorWindow == null || sample == null)
             {
                 return;
             }
@@ -222,15 +222,15 @@ namespace PowerPlantCalc
             ClearLists();
 
             // --- Window shell: clone the generator window, strip its controls -----
-            var t_generatorWindow = t.transform;
+            var source = generatorWindow.transform;
             // These templates point into the live generator window, not the clone, whose children
             // are destroyed just below; every later Instantiate copies from the original.
-            fuelTpl = t_generatorWindow.Find("produce-2/fuel").gameObject;
-            switchTpl = t_generatorWindow.Find("boost-switch").gameObject;
-            buttonTpl = t_generatorWindow.Find("ray-receiver/switch-button-1").gameObject;
-            labelTpl = t_generatorWindow.Find("power-network-desc/desc-group/label-1").GetComponent<Text>();
-            valueTpl = t_generatorWindow.Find("power-network-desc/desc-group/value-1").GetComponent<Text>();
-            win = UnityEngine.Object.Instantiate(t.transform.gameObject, t.transform.parent, false);
+            fuelTpl = source.Find("produce-2/fuel").gameObject;
+            switchTpl = source.Find("boost-switch").gameObject;
+            buttonTpl = source.Find("ray-receiver/switch-button-1").gameObject;
+            labelTpl = source.Find("power-network-desc/desc-group/label-1").GetComponent<Text>();
+            valueTpl = source.Find("power-network-desc/desc-group/value-1").GetComponent<Text>();
+            win = UnityEngine.Object.Instantiate(generatorWindow.gameObject, source.parent, false);
             win.name = "Power Plant Calculator";
             // Removed at once so the game's own window logic never drives the clone.
             UnityEngine.Object.DestroyImmediate(win.GetComponent<UIPowerGeneratorWindow>());
@@ -280,9 +280,9 @@ namespace PowerPlantCalc
                 RebuildCards();
             });
 
-            var s0 = NewText(valueTpl, root, new Vector2(Margin, -76), new Vector2(400, Margin),
+            var plantsHeading = NewText(valueTpl, root, new Vector2(Margin, -76), new Vector2(400, Margin),
                 TextAnchor.MiddleLeft, Lang.T("plants"));
-            s0.color = Ink;
+            plantsHeading.color = Ink;
 
             // --- Generator cards ----------------------------------------------------
             cardsRoot = NewRect("cards", root, new Vector2(0, CardsTop), new Vector2(Width, 10));
@@ -342,8 +342,8 @@ namespace PowerPlantCalc
                 TextAnchor.MiddleLeft, "");
             amountInput = UnityEngine.Object.Instantiate(sample, inputRow, false);
             StripLocalizers(amountInput.gameObject);
-            var ir0 = (RectTransform)amountInput.transform;
-            Place(ir0, new Vector2(90, -4), new Vector2(96, 28));
+            var inputRect = (RectTransform)amountInput.transform;
+            Place(inputRect, new Vector2(90, -4), new Vector2(96, 28));
             StyleField(amountInput);
             // Fresh events drop the listeners cloned from the belt window's field.
             amountInput.onValueChanged = new InputField.OnChangeEvent();
@@ -522,10 +522,10 @@ namespace PowerPlantCalc
                     {
                         continue;
                     }
-                    bool img2 = tr.target == img;
-                    tr.normalColor = tr.disabledColor = img2 ? FieldRest : Ink;
-                    tr.mouseoverColor = tr.pressedColor = img2 ? Glass[2] : Ink;
-                    tr.highlightColorOverride = img2 ? FieldFocus : Ink;
+                    bool isImage = tr.target == img;
+                    tr.normalColor = tr.disabledColor = isImage ? FieldRest : Ink;
+                    tr.mouseoverColor = tr.pressedColor = isImage ? Glass[2] : Ink;
+                    tr.highlightColorOverride = isImage ? FieldFocus : Ink;
                     tr.alphaOnly = false;
                     tr.mouseoverSize = tr.pressedSize = tr.highlightSizeMultiplier = 1;
                 }
