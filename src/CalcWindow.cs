@@ -139,7 +139,7 @@ namespace PowerPlantCalc
             int b = 0;
             if (Planet.FocusMultiplier(p, 1) > 1) b |= 1;
             if (Planet.FocusMultiplier(p, 2) > 1) b |= 2;
-            if (Planet.FocusMultiplier(p, 16) > 1) b |= 4;
+            if (Planet.FocusMultiplier(p, Planet.GasFuelMask) > 1) b |= 4;
             return b;
         }
 
@@ -407,8 +407,7 @@ namespace PowerPlantCalc
                 resultValues.Add(v);
                 if (i >= 2)
                 {
-                    // resultValues[i] is the v just added.
-                    resultValues[i].color = Ink;
+                    v.color = Ink;
                 }
             }
             // The plant count is set larger than the other rows.
@@ -438,7 +437,7 @@ namespace PowerPlantCalc
             sw.thumbImg.color = Ink;
             foreach (var tr in sw.uiButton.transitions)
             {
-                if (tr.target == (Graphic)sw.thumbImg)
+                if (tr.target == sw.thumbImg)
                 {
                     tr.normalColor = tr.mouseoverColor = tr.pressedColor = tr.disabledColor = Ink;
                     tr.mouseoverSize = tr.pressedSize = 1;
@@ -565,7 +564,7 @@ namespace PowerPlantCalc
             // Rows are the ceiling of count / 4: 5 generators give (5 + 3) / 4 = 2 rows, so
             // cardsBottom = -100 - 264 = -364. With no cards, 44 px are left for the empty
             // message.
-            cardsBottom = CardsTop - (list.Length > 0 ? (list.Length + 3) / 4 * CardH : 44f);
+            cardsBottom = CardsTop - (list.Length > 0 ? (list.Length + perRow - 1) / perRow * CardH : 44f);
             // Message priority: no planet, then no focus system, then no boosted generator (with
             // or without the make filter), then nothing makeable here.
             emptyText.text = list.Length > 0 ? "" :
