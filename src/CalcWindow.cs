@@ -459,9 +459,9 @@ namespace PowerPlantCalc
             var rt = (RectTransform)go.transform;
             Place(rt, pos, size);
             go.GetComponentInChildren<Text>().text = label;
-            var ub = go.GetComponent<Button>();
-            ub.onClick = new Button.ButtonClickedEvent();
-            ub.onClick.AddListener(() => onClick());
+            var button = go.GetComponent<Button>();
+            button.onClick = new Button.ButtonClickedEvent();
+            button.onClick.AddListener(() => onClick());
             var b = go.GetComponent<UIButton>();
             b.tips.tipTitle = "";
             b.tips.tipText = "";
@@ -795,13 +795,13 @@ namespace PowerPlantCalc
             icon.enabled = icon.sprite != null;
             // The icon fills 62% of the ring: 52 px gives about 32 px.
             icon.rectTransform.sizeDelta = new Vector2(size * 0.62f, size * 0.62f);
-            var g = go.transform.Find("circle-fg").GetComponent<Image>();
-            g.transform.localEulerAngles = Vector3.zero;
-            var bg = go.transform.Find("button");
-            var rb = bg.GetComponent<Button>();
-            rb.onClick = new Button.ButtonClickedEvent();
-            rb.onClick.AddListener(() => onClick());
-            var b = bg.GetComponent<UIButton>();
+            var ring = go.transform.Find("circle-fg").GetComponent<Image>();
+            ring.transform.localEulerAngles = Vector3.zero;
+            var buttonChild = go.transform.Find("button");
+            var button = buttonChild.GetComponent<Button>();
+            button.onClick = new Button.ButtonClickedEvent();
+            button.onClick.AddListener(() => onClick());
+            var b = buttonChild.GetComponent<UIButton>();
             if (b != null)
             {
                 b.tips.itemId = item?.ID ?? 0;
@@ -811,7 +811,7 @@ namespace PowerPlantCalc
                 b.tips.tipTitle = item?.name ?? "";
                 b.tips.tipText = "";
             }
-            return g;
+            return ring;
         }
 
         // A non-blocking backdrop behind the window: the panel's own sprite tinted

@@ -40,9 +40,9 @@ public static class Lang
     /// </summary>
     public static string T(string key)
     {
-        var a = texts[key];
+        var translations = texts[key];
         // Before Awake binds the config, language is null, so English is used.
-        var l = (int)(Plugin.language?.Value ?? Language.English);
-        return a[l >= 0 && l < a.Length ? l : 0];
+        var index = (int)(Plugin.language?.Value ?? Language.English);
+        return translations[index >= 0 && index < translations.Length ? index : 0];
     }
 }
